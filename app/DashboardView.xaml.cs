@@ -1,0 +1,12 @@
+using System.Windows.Controls;
+
+namespace Pegasus.Client.App
+{
+    public partial class DashboardView : UserControl
+    {
+        public DashboardView()
+        {
+            InitializeComponent();
+        }
+    }
+}
