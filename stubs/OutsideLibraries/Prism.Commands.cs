@@ -1,15 +1,32 @@
 // Stand-in for Prism (not served here): the members this client calls, written from its callers.
 using System;
+using System.Threading;
 using System.Windows.Input;
 
 namespace Prism.Commands
 {
-    /// <summary>Shared CanExecuteChanged plumbing; raised directly, without the WPF CommandManager.</summary>
+    /// <summary>
+    /// Shared CanExecuteChanged plumbing, without the WPF CommandManager: raised on the thread that
+    /// made the command (through its SynchronizationContext), where the bound controls live; directly
+    /// when it had none.
+    /// </summary>
     public abstract class DelegateCommandBase : ICommand
     {
+        private readonly SynchronizationContext _context = SynchronizationContext.Current;
+
         public event EventHandler CanExecuteChanged;
 
-        public void RaiseCanExecuteChanged() => CanExecuteChanged?.Invoke(this, EventArgs.Empty);
+        public void RaiseCanExecuteChanged()
+        {
+            if (_context != null && _context != SynchronizationContext.Current)
+            {
+                _context.Post(_ => CanExecuteChanged?.Invoke(this, EventArgs.Empty), null);
+                return;
+            }
+
+            CanExecuteChanged?.Invoke(this, EventArgs.Empty);
+        }
+
         bool ICommand.CanExecute(object parameter) => CanExecuteObject(parameter);
         void ICommand.Execute(object parameter) => ExecuteObject(parameter);
         protected abstract bool CanExecuteObject(object parameter);

@@ -17,13 +17,14 @@ namespace Pegasus.Client.StandIns
     /// <summary>
     /// Keeps each method as {dataFolder}/methods/{id}.method with its quant file copy {id}.qnt, and
     /// each measurement as a file in {dataFolder}/measurements. Method lists are published from a
-    /// worker thread, as the server's answers arrive.
+    /// worker thread, in the order they were asked for, as the server's answers arrive.
     /// </summary>
     public class DataEngineStandIn : IDataEngineClient
     {
         private readonly object _gate = new object();
         private readonly string _dataFolder;
         private readonly IEventAggregator _eventAggregator;
+        private Task _answers = Task.CompletedTask;
 
         public DataEngineStandIn(string dataFolder, IEventAggregator eventAggregator)
         {
@@ -37,19 +38,24 @@ namespace Pegasus.Client.StandIns
 
         public void QueryChemometricMethods()
         {
-            Task.Run(() =>
+            // Answers go out one after another in the order asked, so the last list published is
+            // the store as it now is.
+            lock (_gate)
             {
-                List<ChemometricMethodData> methods;
-                lock (_gate)
+                _answers = _answers.ContinueWith(_ =>
                 {
-                    methods = Directory.GetFiles(MethodsFolder, "*.method")
-                        .Select(file => TryRead<ChemometricMethodData>(file))
-                        .Where(m => m?.Method != null)
-                        .OrderBy(m => m.Method.MethodName, StringComparer.OrdinalIgnoreCase)
-                        .ToList();
-                }
-                _eventAggregator.GetEvent<PubSubEvent<IChemometricMethodQueryEvent>>().Publish(new ChemometricMethodQueryEvent(methods));
-            });
+                    List<ChemometricMethodData> methods;
+                    lock (_gate)
+                    {
+                        methods = Directory.GetFiles(MethodsFolder, "*.method")
+                            .Select(file => TryRead<ChemometricMethodData>(file))
+                            .Where(m => m?.Method != null)
+                            .OrderBy(m => m.Method.MethodName, StringComparer.OrdinalIgnoreCase)
+                            .ToList();
+                    }
+                    _eventAggregator.GetEvent<PubSubEvent<IChemometricMethodQueryEvent>>().Publish(new ChemometricMethodQueryEvent(methods));
+                }, TaskScheduler.Default);
+            }
         }
 
         public void AddOrUpdateChemometricMethod(ChemometricMethodData data, byte[] quantFileBytes = null)
