@@ -260,8 +260,10 @@ namespace Pegasus.Client.Modules.ChemometricMethod
       {
         _isValid = value;
         RaisePropertyChanged("IsValid");
-        // Save availability follows IsValid, so every assignment has to notify the command.
+        // Save and Save As availability follows IsValid, so every assignment has to notify both
+        // commands.
         SaveCommand.RaiseCanExecuteChanged();
+        SaveAsCommand.RaiseCanExecuteChanged();
       }
     }
 

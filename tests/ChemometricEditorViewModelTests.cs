@@ -57,6 +57,8 @@ namespace Pegasus.Client.Tests
             Assert.True(vm.SaveCommand.CanExecute());
             Assert.Equal(Strings.MethodIsValid, vm.MethodValidTooltip);
 
+            var saveAsChanges = 0;
+            vm.SaveAsCommand.CanExecuteChanged += (s, e) => saveAsChanges++;
             vm._methodInfo.MeasurementEndWavelength = 900;
             vm.QuantComponents[0].SelectedForLcDisplay = false;
             vm.QuantComponents[1].DecimalPoints = 4;
@@ -64,6 +66,8 @@ namespace Pegasus.Client.Tests
 
             Assert.False(vm.IsValid);
             Assert.False(vm.SaveCommand.CanExecute());
+            Assert.False(vm.SaveAsCommand.CanExecute());
+            Assert.NotEqual(0, saveAsChanges);
             Assert.Contains(Strings.MeasurementRangeHighLimit, vm.MethodValidTooltip);
             Assert.Contains(Strings.DisplayOnLCNotSelected, vm.MethodValidTooltip);
             Assert.Contains(Strings.DecimalPointsWarning, vm.MethodValidTooltip);
