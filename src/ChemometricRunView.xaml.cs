@@ -20,6 +20,38 @@ namespace Pegasus.Client.Modules.ChemometricMethod
     }
 
 
+    private void ChemometricRunView_OnDataContextChanged(object sender, System.Windows.DependencyPropertyChangedEventArgs e)
+    {
+      if (e.NewValue is ChemometricRunViewModel viewModel)
+      {
+        viewModel.QuantComponentList.CollectionChanged += (s, args) => Dispatcher.Invoke(() => UpdateQuantColumns(viewModel));
+        UpdateQuantColumns(viewModel);
+      }
+    }
+
+
+    /// <summary>
+    /// Keeps the sample name column and makes one column per component, showing the row's value
+    /// at that component's position.
+    /// </summary>
+    private void UpdateQuantColumns(ChemometricRunViewModel viewModel)
+    {
+      while (this.PcDataGrid.Columns.Count > 1)
+      {
+        this.PcDataGrid.Columns.RemoveAt(1);
+      }
+
+      for (var i = 0; i < viewModel.QuantComponentList.Count; i++)
+      {
+        this.PcDataGrid.Columns.Add(new DataGridTextColumn
+        {
+          Header = viewModel.QuantComponentList[i],
+          Binding = new System.Windows.Data.Binding($"QuantResultValues[{i}]")
+        });
+      }
+    }
+
+
     private void PcDataGrid_SelectionChanged(object sender, SelectionChangedEventArgs e)
     {
       if (this.PcDataGrid.SelectedItem != null)

@@ -144,11 +144,11 @@ namespace Pegasus.Client.Modules.AppBase
             var rows = GetSpectralDataList(measurementTo);
             Extensions.RunOnUI(() =>
             {
-                ViewModel.Rows.AddRange(rows);
                 if (measurementTo.IsSample)
                 {
                     HeaderViewModel.AdvanceSampleName();
                 }
+                ViewModel.Rows.AddRange(rows);
             });
         }
     }
