@@ -620,7 +620,8 @@ namespace Pegasus.Client.Modules.ChemometricMethod
                     {
                         if (tline.Contains(id))
                         {
-                            strOrigHash = tline.Substring(42);
+                            // The hash text can hold line breaks, so it runs from here to the end of the file.
+                            strOrigHash = allLines.Substring(allLines.IndexOf(tline, StringComparison.Ordinal) + 42);
                         }
                     }
                     tline = reader.ReadLine();
