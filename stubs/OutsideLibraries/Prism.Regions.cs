@@ -157,7 +157,7 @@ namespace Prism.Regions
 
         /// <summary>
         /// Asks the leaving view model to confirm, calls OnNavigatedFrom on it, builds the target view,
-        /// calls OnNavigatedTo on its view model, then adds and activates it. An unknown target only
+        /// calls OnNavigatedTo on its view model, then activates it (which adds it). An unknown target only
         /// reports Result=false with an Error.
         /// </summary>
         public void RequestNavigate(string regionName, string target, NavigationParameters navigationParameters, Action<NavigationResult> navigationCallback)
@@ -182,7 +182,6 @@ namespace Prism.Regions
                 (leaving as INavigationAware)?.OnNavigatedFrom(context);
                 var view = factory();
                 (ViewModelOf(view) as INavigationAware)?.OnNavigatedTo(context);
-                region.Add(view);
                 region.Activate(view);
                 navigationCallback?.Invoke(new NavigationResult(true));
             }

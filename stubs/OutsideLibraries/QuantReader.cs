@@ -121,14 +121,13 @@ namespace Quant
                 }
                 var key = line.Substring(0, colon).Trim().ToLowerInvariant();
                 var value = line.Substring(colon + 1).Trim();
-                if (Array.IndexOf(Keys, key) < 0 || (key != "component" && !seen.Add(key)))
+                var known = Array.IndexOf(Keys, key) >= 0;
+                if (!known || (key != "component" && !seen.Add(key)))
                 {
-                    Fail(Array.IndexOf(Keys, key) < 0 ? "unknown key '" + key + "'" : "'" + key + "' given twice");
+                    Fail(!known ? "unknown key '" + key + "'" : "'" + key + "' given twice");
                     continue;
                 }
                 var inv = CultureInfo.InvariantCulture;
-                var parts = value.Split('|');
-                var ends = value.Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
                 var ok = true;
                 switch (key)
                 {
@@ -154,9 +153,11 @@ namespace Quant
                         general.RevisionNumber = revision;
                         break;
                     case "range":
+                        var ends = value.Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
                         ok = ends.Length == 2 && double.TryParse(ends[0], NumberStyles.Float, inv, out start) && double.TryParse(ends[1], NumberStyles.Float, inv, out end);
                         break;
                     case "component":
+                        var parts = value.Split('|');
                         var digits = 0;
                         ok = parts.Length == 3 && parts[0].Trim().Length > 0 && int.TryParse(parts[2].Trim(), NumberStyles.Integer, inv, out digits);
                         if (ok)
