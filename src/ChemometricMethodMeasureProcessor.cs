@@ -147,8 +147,8 @@ namespace Pegasus.Client.Modules.ChemometricMethod
                     catch
                     {
                         // A value that cannot be rounded is kept as its text so the row still has
-                        // an entry.
-                        result.Add(quantResults[componentInfo.ComponentName].ToString());
+                        // an entry; a null value stays null.
+                        result.Add(quantResults[componentInfo.ComponentName]?.ToString());
                     }
                 }
                 else

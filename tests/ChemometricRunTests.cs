@@ -84,7 +84,7 @@ namespace Pegasus.Client.Tests
         }
 
         [Fact]
-        public void MissingComponentShowsZeroAndAValueThatIsNoDoubleShowsItsText()
+        public void MissingComponentShowsZeroAValueThatIsNoDoubleShowsItsTextAndNullStaysNull()
         {
             var method = Method();
             var vm = Navigate(new NavigationParameters { { "SelectedMethod", method } });
@@ -99,6 +99,17 @@ namespace Pegasus.Client.Tests
 
             WaitForRows(vm, 1);
             Assert.Equal(new object[] { "over range", 0.0 }, vm.Rows[0].QuantResultValues);
+
+            _client.Get<IEventAggregator>().GetEvent<MeasurementCompletedEvent>().Publish(new MeasurementTO
+            {
+                IsSample = true,
+                SampleName = "Serum 2",
+                MethodParametersInfo = method.Method,
+                QuantResults = new Dictionary<string, object> { { "Protein", null }, { "DNA", 3.0 } }
+            });
+
+            WaitForRows(vm, 2);
+            Assert.Equal(new object[] { null, 3.0 }, vm.Rows[1].QuantResultValues);
         }
 
         [Fact]
