@@ -402,8 +402,9 @@ namespace Pegasus.Client.Modules.ChemometricMethod
       QuantMethodTitle = methodName;
 
       // A new group id makes the copy a separate method instead of overwriting the one being
-      // edited.
+      // edited, so it is saved and audited as a new method.
       _methodInfo.MethodGroupDataId = Guid.NewGuid();
+      EditingExistingMethod = false;
       SaveMethod();
     }
 
@@ -498,8 +499,6 @@ namespace Pegasus.Client.Modules.ChemometricMethod
         IsLoadQuantOpenEnabled = false;
       });
 
-      this.QuantFilePath = originalFullPath;
-      this.QuantFileName = Path.GetFileName(originalFullPath);
       
 
       //Get BaseQuantMethod object
@@ -560,6 +559,9 @@ namespace Pegasus.Client.Modules.ChemometricMethod
           });
           return;
         }
+
+      this.QuantFilePath = originalFullPath;
+      this.QuantFileName = Path.GetFileName(originalFullPath);
 
       //get id to 
       Guid methodGroupDataId = this._methodInfo.MethodGroupDataId;
