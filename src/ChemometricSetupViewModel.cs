@@ -292,10 +292,7 @@ namespace Pegasus.Client.Modules.ChemometricMethod
             bool? result = dialog.ShowDialog();
             if (result == true)
             {
-                if (!ImportMethodFile(dialog.FileName))
-                {
-                    MessageBoxWPF.Show(Strings.CannotReadQmethodFile, "", MessageBoxButton.OK, true);
-                }
+                ImportMethodFile(dialog.FileName);
             }
         }
         private bool ImportMethodFile(string fileName)
@@ -628,7 +625,7 @@ namespace Pegasus.Client.Modules.ChemometricMethod
                 }
             }
             string strGenHash = GenHashFromString(strInputData);
-            if (strOrigHash == string.Empty || (!strGenHash.StartsWith(strOrigHash)))
+            if (strOrigHash == string.Empty || strGenHash != strOrigHash)
             {
                 return false;
             }
