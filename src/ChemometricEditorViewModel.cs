@@ -498,7 +498,6 @@ namespace Pegasus.Client.Modules.ChemometricMethod
       {
         IsLoadQuantOpenEnabled = false;
       });
-
       
 
       //Get BaseQuantMethod object
