@@ -1,4 +1,3 @@
-using Pegasus.Client.Modules.ChemometricMethod;
 using System;
 using System.Linq;
 using System.Windows;
@@ -74,11 +73,11 @@ namespace Pegasus.Client.Modules.ChemometricMethod
             if (sender is TextBox textBox)
             {
                 // Non-integer text leaves DecimalPoints unchanged, but validation still runs.
-                if (int.TryParse(textBox.Text, out var newPathLength))
+                if (int.TryParse(textBox.Text, out var newDecimalPoints))
                 {
                     if (QuantComponentTable.SelectedIndex >= 0 && QuantComponentTable.SelectedIndex < vm.QuantComponents.Count)
                     {
-                        vm.QuantComponents[QuantComponentTable.SelectedIndex].DecimalPoints = newPathLength;
+                        vm.QuantComponents[QuantComponentTable.SelectedIndex].DecimalPoints = newDecimalPoints;
                     }
                 }
 

@@ -480,11 +480,11 @@ namespace Pegasus.Client.Modules.ChemometricMethod
     }
   
    /// <summary>
-    /// Star A section for Chemometric Method Editor - Quant Method part
+    /// Reads a quant file into the editor; an unreadable, non-UV or uncalibrated file is refused.
     /// </summary>
-    /// <param name="originalFullPath"></param>
+    /// <param name="originalFullPath">Full path of the .qnt file.</param>
 
-    #region Part A
+    #region Quant Method
     private void LoadQuantFileInfo(string originalFullPath)
     {
     try
