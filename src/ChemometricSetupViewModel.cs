@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using Pegasus.Client.Core.Messaging;
-using Pegasus.Client.Modules.ChemometricMethod;
 using Pegasus.Client.Core.CommonUI.Dialogs;
 using Pegasus.Client.Core.CommonUI.Header;
 using Pegasus.Client.Core.Domain;
@@ -25,7 +24,6 @@ using Prism.Events;
 using Prism.Mvvm;
 using Prism.Regions;
 using Prism.Services.Dialogs;
-using Pegasus.Client.Core.Infrastructure.Services;
 using System.Collections.ObjectModel;
 using Pegasus.Client.Core.Infrastructure;
 
@@ -384,11 +382,11 @@ namespace Pegasus.Client.Modules.ChemometricMethod
         }
 
 
-        private void SaveMethodToDb(string groupType, string serialziedMethod, string author, DateTime dtCreation, List<string> lstTags, byte[] fileBytes = null)
+        private void SaveMethodToDb(string groupType, string serializedMethod, string author, DateTime dtCreation, List<string> lstTags, byte[] fileBytes = null)
         {
             if (groupType == "CHEMOMETRIC_METHOD")
             {
-                var chemoMethod = TypeSerializer.DeserializeFromString<DataStorage.SharedObjects.ChemometricMethodParametersInfo>(serialziedMethod);
+                var chemoMethod = TypeSerializer.DeserializeFromString<DataStorage.SharedObjects.ChemometricMethodParametersInfo>(serializedMethod);
                 var data = new Pegasus.Common.Contracts.DataEngine.ChemometricMethodData();
 
                 if (chemoMethod.QuantFileName.IsEmpty())
@@ -761,25 +759,22 @@ namespace Pegasus.Client.Modules.ChemometricMethod
             {
                 return 0;
             }
-            var res1 = matched.Where(i => i.Method.MethodName == methodName && i.Method.MethodGroupDataId == methodGroupId).ToList();
-            if (res1.Count != 0)
+            var sameNameAndId = matched.Where(i => i.Method.MethodName == methodName && i.Method.MethodGroupDataId == methodGroupId).ToList();
+            if (sameNameAndId.Count != 0)
             {
-                var m1 = res1.First();
-                existMethodGroupId = m1.Method?.MethodGroupDataId ?? Guid.Empty;
+                existMethodGroupId = sameNameAndId.First().Method?.MethodGroupDataId ?? Guid.Empty;
                 return 1;
             }
-            var res2 = matched.Where(i => i.Method.MethodName == methodName && i.Method.MethodGroupDataId != methodGroupId).ToList();
-            if (res2.Count != 0)
+            var sameNameOtherId = matched.Where(i => i.Method.MethodName == methodName && i.Method.MethodGroupDataId != methodGroupId).ToList();
+            if (sameNameOtherId.Count != 0)
             {
-                var m2 = res2.First();
-                existMethodGroupId = m2.Method?.MethodGroupDataId ?? Guid.Empty;
+                existMethodGroupId = sameNameOtherId.First().Method?.MethodGroupDataId ?? Guid.Empty;
                 return 2;
             }
-            var res3 = matched.Where(i => i.Method.MethodName != methodName && i.Method.MethodGroupDataId == methodGroupId).ToList();
-            if (res3.Count != 0)
+            var otherNameSameId = matched.Where(i => i.Method.MethodName != methodName && i.Method.MethodGroupDataId == methodGroupId).ToList();
+            if (otherNameSameId.Count != 0)
             {
-                var m3 = res3.First();
-                existMethodGroupId = m3.Method?.MethodGroupDataId ?? Guid.Empty;
+                existMethodGroupId = otherNameSameId.First().Method?.MethodGroupDataId ?? Guid.Empty;
                 return 3;
             }
 
