@@ -142,7 +142,7 @@ namespace Pegasus.Client.Modules.ChemometricMethod
                         // Rounded to the component's DecimalPoints, e.g. 12.34567 with 2 becomes
                         // 12.35.
                         result.Add(
-                            (double)System.Math.Round((double)quantResults[componentInfo.ComponentName], componentInfo.DecimalPoints));
+                            System.Math.Round((double)quantResults[componentInfo.ComponentName], componentInfo.DecimalPoints));
                     }
                     catch
                     {
